@@ -66,7 +66,6 @@ namespace PelteNex
         }
         void dinlemeye_basla()
         {
-            string str = Console.ReadLine();
             ipadresimiz = IPAddress.Parse("127.0.0.1");
             dinle = new TcpListener(ipadresimiz, Convert.ToInt32(textBox1.Text));
             dinle.Start();
