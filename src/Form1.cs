@@ -30,8 +30,15 @@ namespace PelteNex
         public delegate void ricdegis(string text);
         public void okumayabasla()
         {
-            soket = dinle.AcceptSocket();
-            ag = new NetworkStream(soket);
+            try
+            {
+                soket = dinle.AcceptSocket();
+            }
+            catch
+            {
+                return;
+            }
+            ag = new NetworkStream(soket, true);
             oku = new StreamReader(ag);
             while (true)
             {
@@ -71,6 +78,7 @@ namespace PelteNex
             dinle.Start();
 
             t = new Thread(new ThreadStart(okumayabasla));
+            t.IsBackground = true;
             t.Start();
             richTextBox1.AppendText(DateTime.Now.ToString() + " Dinleme baslatildi...\n");
         }
@@ -112,6 +120,8 @@ namespace PelteNex
         {
             if (ag != null)
                 ag.Close();
+            if (dinle != null)
+                dinle.Stop();
             textBox3.Enabled = true;
             textBox1.Enabled = true;
             richTextBox1.Enabled = false;

@@ -59,6 +59,51 @@ namespace PelteNex.Tests
             }
         }
 
+        [Fact]
+        public void CloseDisconnectsClientUnlocksAndLetsTheRoomOpenAgain()
+        {
+            using (var form = Open(18303))
+            {
+                var log = form.Controls["richTextBox1"];
+                using (var client = new TcpClient("127.0.0.1", 18303))
+                {
+                    Send(client, "selam\n");
+                    WaitFor(() => log.Text.EndsWith("selam\n"));
+                    Click(form, "button3");
+                    client.ReceiveTimeout = 10000;
+                    Assert.Equal(0, client.GetStream().Read(new byte[1], 0, 1));
+                }
+                Assert.True(form.Controls["textBox1"].Enabled);
+                Assert.True(form.Controls["textBox3"].Enabled);
+                Assert.False(log.Enabled);
+                Assert.False(form.Controls["textBox2"].Enabled);
+                Assert.False(form.Controls["button2"].Enabled);
+                Click(form, "button1");
+                using (var client = new TcpClient("127.0.0.1", 18303))
+                {
+                    Send(client, "tekrar\n");
+                    WaitFor(() => log.Text.EndsWith("tekrar\n"));
+                }
+            }
+        }
+
+        [Fact]
+        public void CloseBeforeAnyClientKeepsTheProgramAndLetsTheRoomOpenAgain()
+        {
+            object crash = null;
+            UnhandledExceptionEventHandler seen = (sender, e) => crash = e.ExceptionObject;
+            AppDomain.CurrentDomain.UnhandledException += seen;
+            using (var form = Open(18304))
+            {
+                Click(form, "button3");
+                Thread.Sleep(300);
+                AppDomain.CurrentDomain.UnhandledException -= seen;
+                Assert.Null(crash);
+                Click(form, "button1");
+                Assert.False(form.Controls["textBox1"].Enabled);
+            }
+        }
+
         static Form1 Open(int port)
         {
             var form = new Form1();
