@@ -47,11 +47,17 @@ namespace PelteNex
                 {
                     message = oku.ReadLine();
                     if (message == null)
+                    {
+                        oku.Close();
+                        ag = null;
                         return;
+                    }
                     ekranabas(message);
                 }
                 catch
                 {
+                    oku.Close();
+                    ag = null;
                     return;
                 }
 
@@ -97,7 +103,16 @@ namespace PelteNex
 
         private void button1_Click(object sender, EventArgs e)
         {
-            dinlemeye_basla();
+            try
+            {
+                dinlemeye_basla();
+            }
+            catch (Exception ex)
+            {
+                richTextBox1.AppendText(ex.Message + "\n");
+                return;
+            }
+            button1.Enabled = false;
             textBox3.Enabled = false;
             textBox1.Enabled = false;
             richTextBox1.Enabled = true;
@@ -120,8 +135,10 @@ namespace PelteNex
         {
             if (ag != null)
                 ag.Close();
+            ag = null;
             if (dinle != null)
                 dinle.Stop();
+            button1.Enabled = true;
             textBox3.Enabled = true;
             textBox1.Enabled = true;
             richTextBox1.Enabled = false;

@@ -11,7 +11,7 @@ namespace PelteNex.Tests
     public class Form1Tests
     {
         [Fact]
-        public void StartShowsPictureDefaultsAndLockedChat()
+        public void StartShowsPictureDefaultsAndLockedChatThatABadPortKeepsLocked()
         {
             using (var form = new Form1())
             {
@@ -20,6 +20,10 @@ namespace PelteNex.Tests
                 Assert.Equal("18192", form.Controls["textBox1"].Text);
                 Assert.Equal("Nick", form.Controls["textBox3"].Text);
                 Assert.False(form.Controls["textBox2"].Enabled);
+                Assert.False(form.Controls["button2"].Enabled);
+                form.Controls["textBox1"].Text = "port";
+                Click(form, "button1");
+                Assert.True(form.Controls["textBox1"].Enabled);
                 Assert.False(form.Controls["button2"].Enabled);
             }
         }
@@ -31,6 +35,7 @@ namespace PelteNex.Tests
             using (var client = new TcpClient("127.0.0.1", 18301))
             {
                 var log = form.Controls["richTextBox1"];
+                Click(form, "button1");
                 Assert.EndsWith(" Dinleme baslatildi...\n", log.Text);
                 Assert.False(form.Controls["textBox1"].Enabled);
                 Assert.False(form.Controls["textBox3"].Enabled);
@@ -56,6 +61,11 @@ namespace PelteNex.Tests
                 Assert.Equal("Ali : merhaba", new StreamReader(client.GetStream()).ReadLine());
                 Assert.EndsWith("selam\nAli : merhaba\n", log.Text);
                 Assert.Equal("", box.Text);
+                client.Close();
+                Thread.Sleep(300);
+                box.Text = "gitti";
+                Click(form, "button2");
+                Assert.Equal("gitti", box.Text);
             }
         }
 
@@ -79,6 +89,9 @@ namespace PelteNex.Tests
                 Assert.False(form.Controls["textBox2"].Enabled);
                 Assert.False(form.Controls["button2"].Enabled);
                 Click(form, "button1");
+                form.Controls["textBox2"].Text = "kimse yok";
+                Click(form, "button2");
+                Assert.Equal("kimse yok", form.Controls["textBox2"].Text);
                 using (var client = new TcpClient("127.0.0.1", 18303))
                 {
                     Send(client, "tekrar\n");
