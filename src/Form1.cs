@@ -47,21 +47,17 @@ namespace PelteNex
                 {
                     message = oku.ReadLine();
                     if (message == null)
-                    {
-                        oku.Close();
-                        ag = null;
-                        return;
-                    }
+                        break;
                     ekranabas(message);
                 }
                 catch
                 {
-                    oku.Close();
-                    ag = null;
-                    return;
+                    break;
                 }
 
             }
+            oku.Close();
+            ag = null;
         }
 
         public void ekranabas(string s)
